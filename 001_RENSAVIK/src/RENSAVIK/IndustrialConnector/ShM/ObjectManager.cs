@@ -2,6 +2,7 @@ using System;
 using System.Buffers;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace RENSAVIK.IndustrialConnector.ShM
 {
@@ -64,8 +65,29 @@ namespace RENSAVIK.IndustrialConnector.ShM
         }
     }
 
+    internal ref partial struct ObjectAttributes
+    {
+        /// <summary>
+        /// The native struct, its ObjectName pointing at the pinned name (null without a name).
+        /// The pointers are taken where this value lies, so it must not move before the call ends.
+        /// </summary>
+        public readonly unsafe ref NativeMethods.OBJECT_ATTRIBUTES NativeObj
+        {
+            get
+            {
+                var objAttrs = (NativeMethods.OBJECT_ATTRIBUTES*)Unsafe.AsPointer(ref Unsafe.AsRef(in m_objAttrs));
+                objAttrs->ObjectName = m_nameString.Buffer == null ? null
+                    : (NativeMethods.UNICODE_STRING*)Unsafe.AsPointer(ref Unsafe.AsRef(in m_nameString));
+                return ref *objAttrs;
+            }
+        }
+    }
+
     internal class ObjectManagerDirectory
     {
+        private const int STATUS_NO_MORE_ENTRIES = unchecked((int)0x8000001A);
+        private const int STATUS_BUFFER_TOO_SMALL = unchecked((int)0xC0000023);
+
         private readonly string m_name;
         private readonly KernelObjectHandle m_handle;
 
@@ -97,6 +119,50 @@ namespace RENSAVIK.IndustrialConnector.ShM
             }
 
             m_name = name;
+        }
+
+        /// <summary>
+        /// Lists the directory's entries of the given type name (all for null), ordered by name.
+        /// One entry is asked for per call, the form every object manager implements.
+        /// </summary>
+        public unsafe IReadOnlyList<(string Name, string Type)> Enumerate(string type)
+        {
+            var entries = new List<(string Name, string Type)>();
+            var buffer = new byte[1024];
+            uint context = 0;
+            bool restart = true;
+            while (true)
+            {
+                int status;
+                uint returnLength;
+                fixed (byte* p = buffer)
+                {
+                    status = NativeMethods.NtQueryDirectoryObject(m_handle, p, (uint)buffer.Length, true, restart,
+                        ref context, out returnLength);
+                    if (status >= 0)
+                    {
+                        var info = (NativeMethods.OBJECT_DIRECTORY_INFORMATION*)p;
+                        var entryType = info->TypeName.ToString();
+                        if (type == null || entryType == type)
+                            entries.Add((info->Name.ToString(), entryType));
+                    }
+                }
+
+                if (status == STATUS_NO_MORE_ENTRIES)
+                    break;
+                if (status == STATUS_BUFFER_TOO_SMALL)
+                {
+                    // The entry is asked for again with room for it; the context has not moved.
+                    buffer = new byte[Math.Max(returnLength, (uint)buffer.Length * 2)];
+                    continue;
+                }
+                if (status < 0)
+                    throw new Win32Exception(NativeMethods.RtlNtStatusToDosError(status));
+                restart = false;
+            }
+
+            entries.Sort(new ObjectNameTypePairComparer());
+            return entries;
         }
 
         public string CreateName(string objectName)
