@@ -468,6 +468,9 @@ namespace dalnebex
         [Button("Select symbol table")]
         private void SelectSymbolTable()
         {
+#if UNITY_EDITOR
+            ImportSymbolTable = UnityEditor.EditorUtility.OpenFilePanel("Select symbol table", "", "txt");
+#endif
         }
 
         [Button("Import symbol table")]
@@ -479,6 +482,11 @@ namespace dalnebex
         void Start()
         {
             OpenInterface();
+        }
+
+        void OnDisable()
+        {
+            CloseInterface();
         }
 
         void FixedUpdate()

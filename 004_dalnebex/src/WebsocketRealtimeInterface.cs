@@ -108,7 +108,12 @@ namespace dalnebex
 
         void Start()
         {
-            
+            OpenInterface();
+        }
+
+        void OnDisable()
+        {
+            CloseInterface();
         }
 
         void OnValidate()

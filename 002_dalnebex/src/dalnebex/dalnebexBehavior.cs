@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace dalnebex
+{
+    /// <summary>
+    /// Base of the project's components.
+    /// </summary>
+    public class dalnebexBehavior : MonoBehaviour
+    {
+    }
+}
