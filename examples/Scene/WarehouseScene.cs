@@ -20,7 +20,10 @@ namespace Scene
         public WarehousePLC Chains;
         public CraneDevice Device;
 
-        public static WarehouseScene Build()
+        /// <summary>
+        /// configure may change the scene before it wakes, as an edited scene file would.
+        /// </summary>
+        public static WarehouseScene Build(Action<WarehouseScene> configure = null)
         {
             var scene = new WarehouseScene();
             Host.LoadScene(() =>
@@ -119,6 +122,7 @@ namespace Scene
                 device.Chains = chains;
                 device.Carriage = pick.grip;
                 device.MUPrefab = muPrefab;
+                configure?.Invoke(scene);
             });
             return scene;
         }

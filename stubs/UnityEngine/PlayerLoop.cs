@@ -357,11 +357,12 @@ namespace UnityEngine
         public static string OfferedFile;
 
         /// <summary>
-        /// Builds a scene: objects made inside build are woken (OnValidate, Awake, OnEnable) after
-        /// build has set their fields.
+        /// Replaces the scene: objects made inside build are woken (OnValidate, Awake, OnEnable)
+        /// after build has set their fields.
         /// </summary>
         public static void LoadScene(Action build)
         {
+            PlayerLoop.Clear();
             var made = new List<GameObject>();
             PlayerLoop.Loading(() =>
             {
@@ -436,10 +437,5 @@ namespace UnityEngine
             Input.s_mouseDown = true;
             EventSystems.EventSystem.s_pointerOverUI = overUI;
         }
-
-        /// <summary>
-        /// Removes every object, coroutine, resource and timer: an empty scene.
-        /// </summary>
-        public static void Reset() => PlayerLoop.Clear();
     }
 }
