@@ -36,6 +36,14 @@ namespace dalnebex
         }
 
         /// <summary>
+        /// Takes every value as changed at the next call, as a side that just joined needs.
+        /// </summary>
+        public void ResendAll()
+        {
+            known.Clear();
+        }
+
+        /// <summary>
         /// Records values that arrived from the other side as known there.
         /// </summary>
         public void Received(Dictionary<string, object> values)

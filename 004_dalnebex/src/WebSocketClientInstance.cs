@@ -24,6 +24,9 @@ namespace dalnebex
                 MainThreadDispatcher.Enqueue(() => Receive(data));
             };
             socket.Connect();
+            // The server's values count at the start: the client's own are not sent until they
+            // change.
+            signalSender.GetChangedSignalsJson();
             if (rtinterface.DebugMode)
                 UnityEngine.Debug.Log(name + " connected: " + IsConnected());
         }

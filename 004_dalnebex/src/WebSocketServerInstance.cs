@@ -22,6 +22,12 @@ namespace dalnebex
         {
             public WebSocketServerInstance Instance;
 
+            protected override void OnOpen()
+            {
+                // A new client gets every value once.
+                MainThreadDispatcher.Enqueue(() => Instance.signalSender.ResendAll());
+            }
+
             protected override void OnMessage(MessageEventArgs e)
             {
                 var data = e.Data;

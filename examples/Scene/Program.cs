@@ -4,7 +4,7 @@ using System.Globalization;
 namespace Scene
 {
     /// <summary>
-    /// Runs one scene: warehouse [seconds].
+    /// Runs one scene: warehouse [seconds], rfsuite [symbolTable] [shmName], websocket [port].
     /// </summary>
     public static class Program
     {
@@ -16,8 +16,15 @@ namespace Scene
                 case "warehouse":
                     WarehouseScene.Run(args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 120f);
                     return 0;
+                case "rfsuite":
+                    RFSuiteScene.Run(args.Length > 1 ? args[1] : System.IO.Path.Combine(AppContext.BaseDirectory, "symbols.txt"),
+                        args.Length > 2 ? args[2] : "RFSuiteExample");
+                    return 0;
+                case "websocket":
+                    WebSocketScene.Run(args.Length > 1 ? int.Parse(args[1]) : 8080);
+                    return 0;
                 default:
-                    Console.WriteLine("scenes: warehouse [seconds]");
+                    Console.WriteLine("scenes: warehouse [seconds] | rfsuite [symbolTable] [shmName] | websocket [port]");
                     return 2;
             }
         }

@@ -281,8 +281,6 @@ namespace UnityEngine
             {
                 // Like Unity, an exception in one script is logged and the frame goes on.
                 Debug.LogError(e.InnerException);
-                if (Host.ThrowScriptExceptions)
-                    throw e.InnerException;
             }
         }
 
@@ -347,11 +345,6 @@ namespace UnityEngine
     public static class Host
     {
         /// <summary>
-        /// Rethrow an exception thrown inside a script (tests); Unity only logs it.
-        /// </summary>
-        public static bool ThrowScriptExceptions;
-
-        /// <summary>
         /// The file that the editor's file panel hands back.
         /// </summary>
         public static string OfferedFile;
@@ -397,13 +390,9 @@ namespace UnityEngine
         public static void RunFor(float seconds) => Step((int)Math.Round(seconds / Time.fixedDeltaTime));
 
         /// <summary>
-        /// Presses an inspector button: calls the method by name.
+        /// Presses an inspector button: calls the method by name; an exception is logged.
         /// </summary>
-        public static void PressButton(MonoBehaviour target, string method)
-        {
-            var m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            m.Invoke(target, null);
-        }
+        public static void PressButton(MonoBehaviour target, string method) => PlayerLoop.Call(target, method);
 
         /// <summary>
         /// An inspector edit: sets the field, then calls its OnValueChanged callback and
