@@ -4,7 +4,7 @@ using System.Globalization;
 namespace Scene
 {
     /// <summary>
-    /// Runs one scene: warehouse [seconds], rfsuite [symbolTable] [shmName], websocket [port].
+    /// Runs one scene: warehouse [seconds], rfsuite [symbolTable] [shmName], websocket [port], hmi [seconds].
     /// </summary>
     public static class Program
     {
@@ -23,8 +23,11 @@ namespace Scene
                 case "websocket":
                     WebSocketScene.Run(args.Length > 1 ? int.Parse(args[1]) : 8080);
                     return 0;
+                case "hmi":
+                    HMIScene.Run(args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 20f);
+                    return 0;
                 default:
-                    Console.WriteLine("scenes: warehouse [seconds] | rfsuite [symbolTable] [shmName] | websocket [port]");
+                    Console.WriteLine("scenes: warehouse [seconds] | rfsuite [symbolTable] [shmName] | websocket [port] | hmi [seconds]");
                     return 2;
             }
         }
