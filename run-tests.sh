@@ -12,7 +12,7 @@ total=0
 failed=0
 for test in $(wine out/tests/Tests.exe -list methods -noLogo | tr -d '\r' | grep "${1:-.}"); do
     total=$((total + 1))
-    if timeout 600 wine out/tests/Tests.exe -noLogo -method "$test" > out/test.log 2>&1; then
+    if timeout 120 wine out/tests/Tests.exe -noLogo -method "$test" > out/test.log 2>&1; then
         echo "  PASS $test"
     else
         failed=$((failed + 1))
