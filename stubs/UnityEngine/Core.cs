@@ -33,8 +33,6 @@ namespace UnityEngine
             set => m_name = value;
         }
 
-        public int GetInstanceID() => m_id;
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.destroyed;
@@ -52,11 +50,7 @@ namespace UnityEngine
         public override int GetHashCode() => m_id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
-
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
         public static void Destroy(Object obj) => PlayerLoop.Destroy(obj);
 
@@ -109,8 +103,6 @@ namespace UnityEngine
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public bool CompareTag(string t) => tag == t;
-
         public void SetActive(bool value)
         {
             if (value == m_activeSelf)
@@ -161,9 +153,6 @@ namespace UnityEngine
             foreach (var behaviour in components.OfType<MonoBehaviour>().ToList())
                 PlayerLoop.Call(behaviour, methodName, value);
         }
-
-        public static GameObject Find(string name) =>
-            PlayerLoop.SceneObjects().FirstOrDefault(go => go.activeInHierarchy && go.name == name);
     }
 
     public class Component : Object
@@ -188,14 +177,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.components.OfType<T>().FirstOrDefault();
 
         public Component GetComponent(Type type) => gameObject.components.FirstOrDefault(type.IsInstanceOfType);
-
-        public T[] GetComponents<T>() => gameObject.components.OfType<T>().ToArray();
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) =>
             GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -246,8 +227,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 lossyScale => m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale);
@@ -268,12 +247,6 @@ namespace UnityEngine
         {
             get => rotation.eulerAngles;
             set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
         }
 
         public Vector3 forward => rotation * Vector3.forward;
@@ -358,8 +331,6 @@ namespace UnityEngine
                 PlayerLoop.EnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled => m_enabled && gameObject.activeInHierarchy;
     }
 
     /// <summary>
@@ -368,7 +339,7 @@ namespace UnityEngine
     /// </summary>
     internal static class Cloner
     {
-        public static Object Clone(Object original, Transform parent)
+        public static Object Clone(Object original)
         {
             var rootObject = original is Component c ? c.gameObject : (GameObject)original;
             var map = new Dictionary<Object, Object>();
@@ -381,7 +352,6 @@ namespace UnityEngine
                     if (pair.Key is Component source && !(source is Transform))
                         CopyFields(source, (Component)pair.Value, map);
                 }
-                clone.transform.SetParent(parent, false);
                 return clone;
             }, wake: !PlayerLoop.IsLoading);
             return original is Component ? map[original] : copy;

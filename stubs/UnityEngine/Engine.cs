@@ -63,7 +63,6 @@ namespace UnityEngine
 
         public int[] GetTriangles(int submesh) => (int[])m_subMeshes[submesh].Clone();
         public void SetTriangles(List<int> triangles, int submesh) => m_subMeshes[submesh] = triangles.ToArray();
-        public void SetTriangles(int[] triangles, int submesh) => m_subMeshes[submesh] = (int[])triangles.Clone();
         public void SetVertices(List<Vector3> inVertices) => m_vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => m_normals = inNormals.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => m_uv = uvs.ToArray();
@@ -83,18 +82,13 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        [SerializeField] private Mesh m_mesh;
-
-        public Mesh sharedMesh
-        {
-            get => m_mesh;
-            set => m_mesh = value;
-        }
+        [field: SerializeField]
+        public Mesh sharedMesh { get; set; }
 
         public Mesh mesh
         {
-            get => m_mesh;
-            set => m_mesh = value;
+            get => sharedMesh;
+            set => sharedMesh = value;
         }
     }
 
@@ -130,7 +124,6 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => m_colors[name] = value;
         public Color GetColor(string name) => m_colors.TryGetValue(name, out var c) ? c : Color.white;
-        public bool HasProperty(string name) => m_colors.ContainsKey(name);
     }
 
     public sealed class MaterialPropertyBlock
@@ -139,21 +132,15 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : default;
-        public bool isEmpty => colors.Count == 0;
-        public void Clear() => colors.Clear();
     }
 
     public class Renderer : Component
     {
         [SerializeField] private Material[] m_materials = new Material[0];
-        [SerializeField] private bool m_enabled = true;
         private readonly MaterialPropertyBlock m_block = new MaterialPropertyBlock();
 
-        public bool enabled
-        {
-            get => m_enabled;
-            set => m_enabled = value;
-        }
+        [field: SerializeField]
+        public bool enabled { get; set; } = true;
 
         public Material[] sharedMaterials
         {
@@ -198,8 +185,6 @@ namespace UnityEngine
             foreach (var pair in properties.colors)
                 m_block.colors[pair.Key] = pair.Value;
         }
-
-        public bool HasPropertyBlock() => !m_block.isEmpty;
     }
 
     public class MeshRenderer : Renderer
@@ -208,56 +193,29 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        [SerializeField] private bool m_isTrigger;
-        [SerializeField] private bool m_enabled = true;
+        [field: SerializeField]
+        public bool isTrigger { get; set; }
 
-        public bool isTrigger
-        {
-            get => m_isTrigger;
-            set => m_isTrigger = value;
-        }
-
-        public bool enabled
-        {
-            get => m_enabled;
-            set => m_enabled = value;
-        }
+        [field: SerializeField]
+        public bool enabled { get; set; } = true;
     }
 
     public sealed class BoxCollider : Collider
     {
-        [SerializeField] private Vector3 m_size = Vector3.one;
-        [SerializeField] private Vector3 m_center;
+        [field: SerializeField]
+        public Vector3 size { get; set; } = Vector3.one;
 
-        public Vector3 size
-        {
-            get => m_size;
-            set => m_size = value;
-        }
-
-        public Vector3 center
-        {
-            get => m_center;
-            set => m_center = value;
-        }
+        [field: SerializeField]
+        public Vector3 center { get; set; }
     }
 
     public sealed class MeshCollider : Collider
     {
-        [SerializeField] private bool m_convex;
-        [SerializeField] private Mesh m_sharedMesh;
+        [field: SerializeField]
+        public bool convex { get; set; }
 
-        public bool convex
-        {
-            get => m_convex;
-            set => m_convex = value;
-        }
-
-        public Mesh sharedMesh
-        {
-            get => m_sharedMesh;
-            set => m_sharedMesh = value;
-        }
+        [field: SerializeField]
+        public Mesh sharedMesh { get; set; }
     }
 
     public static class Screen
@@ -333,8 +291,6 @@ namespace UnityEngine
         /// beside the program); -1 for a name no layer has.
         /// </summary>
         public static int NameToLayer(string layerName) => Array.IndexOf(Layers(), layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Layers()[layer] : "";
 
         private static string[] Layers()
         {

@@ -24,18 +24,9 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var c in PlayerLoop.coroutines.Where(c => c.owner == this))
-                c.done = true;
-        }
-
         public void Invoke(string methodName, float time) =>
             PlayerLoop.invokes.Add((this, methodName, Time.time + time));
 
-        public void CancelInvoke() => PlayerLoop.invokes.RemoveAll(i => i.target == this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction
@@ -322,7 +313,6 @@ namespace UnityEngine
                 DestroyNow(obj);
             s_toDestroy.Clear();
             Time.time += Time.deltaTime;
-            Time.frameCount++;
         }
 
         public static void Clear()
@@ -332,7 +322,6 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             Time.time = 0;
-            Time.frameCount = 0;
             Camera.current = null;
             Resources.s_assets.Clear();
         }

@@ -40,7 +40,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => m_listeners.Add(call);
-        public void RemoveListener(UnityAction call) => m_listeners.Remove(call);
         public void RemoveAllListeners() => m_listeners.Clear();
 
         public void Invoke()
@@ -75,8 +74,8 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public float fillAmount { get; set; } = 1f;
     }
+
 
     public class Button : MonoBehaviour
     {
@@ -85,7 +84,6 @@ namespace UnityEngine.UI
         }
 
         public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
-        public bool interactable { get; set; } = true;
     }
 }
 

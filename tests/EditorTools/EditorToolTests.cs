@@ -66,7 +66,7 @@ public class EditorToolTests
         var mesh = new Mesh();
         mesh.SetVertices(vertices);
         mesh.SetNormals(vertices.Select(p => Vector3.up).ToList());
-        mesh.SetUVs(0, vertices.Select(p => Vector2.zero).ToList());
+        mesh.SetUVs(0, vertices.Select(p => new Vector2(0, 0)).ToList());
         mesh.SetTriangles(triangles, 0);
         var material = new Material(Shader.Find("Standard"));
 

@@ -39,7 +39,7 @@ public class HMITests
         Assert.Equal(error.errorSummary, m.aiReader.text.text);
         Assert.True(m.aiReader.gameObject.activeSelf);
         Assert.False(m.aiReader.icon.activeSelf);
-        Assert.Equal(Vector2.zero, ((RectTransform)m.aiReader.transform).anchoredPosition);
+        Assert.Equal(new Vector2(0, 0), ((RectTransform)m.aiReader.transform).anchoredPosition);
 
         m.resolveButton.onClick.Invoke();
         Host.RunFor(1);

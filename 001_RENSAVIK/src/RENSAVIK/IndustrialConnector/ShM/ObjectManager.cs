@@ -86,7 +86,6 @@ namespace RENSAVIK.IndustrialConnector.ShM
     internal class ObjectManagerDirectory
     {
         private const int STATUS_NO_MORE_ENTRIES = unchecked((int)0x8000001A);
-        private const int STATUS_BUFFER_TOO_SMALL = unchecked((int)0xC0000023);
 
         private readonly string m_name;
         private readonly KernelObjectHandle m_handle;
@@ -123,42 +122,30 @@ namespace RENSAVIK.IndustrialConnector.ShM
 
         /// <summary>
         /// Lists the directory's entries of the given type name (all for null), ordered by name.
-        /// One entry is asked for per call, the form every object manager implements.
+        /// One entry is asked for per call, the form every object manager implements; the buffer
+        /// holds the longest name a UNICODE_STRING can carry.
         /// </summary>
         public unsafe IReadOnlyList<(string Name, string Type)> Enumerate(string type)
         {
             var entries = new List<(string Name, string Type)>();
-            var buffer = new byte[1024];
+            var buffer = new byte[0x20000];
             uint context = 0;
-            bool restart = true;
-            while (true)
+            fixed (byte* p = buffer)
             {
-                int status;
-                uint returnLength;
-                fixed (byte* p = buffer)
+                for (bool restart = true; ; restart = false)
                 {
-                    status = NativeMethods.NtQueryDirectoryObject(m_handle, p, (uint)buffer.Length, true, restart,
-                        ref context, out returnLength);
-                    if (status >= 0)
-                    {
-                        var info = (NativeMethods.OBJECT_DIRECTORY_INFORMATION*)p;
-                        var entryType = info->TypeName.ToString();
-                        if (type == null || entryType == type)
-                            entries.Add((info->Name.ToString(), entryType));
-                    }
-                }
+                    var status = NativeMethods.NtQueryDirectoryObject(m_handle, p, (uint)buffer.Length, true, restart,
+                        ref context, out _);
+                    if (status == STATUS_NO_MORE_ENTRIES)
+                        break;
+                    if (status < 0)
+                        throw new Win32Exception(NativeMethods.RtlNtStatusToDosError(status));
 
-                if (status == STATUS_NO_MORE_ENTRIES)
-                    break;
-                if (status == STATUS_BUFFER_TOO_SMALL)
-                {
-                    // The entry is asked for again with room for it; the context has not moved.
-                    buffer = new byte[Math.Max(returnLength, (uint)buffer.Length * 2)];
-                    continue;
+                    var info = (NativeMethods.OBJECT_DIRECTORY_INFORMATION*)p;
+                    var entryType = info->TypeName.ToString();
+                    if (type == null || entryType == type)
+                        entries.Add((info->Name.ToString(), entryType));
                 }
-                if (status < 0)
-                    throw new Win32Exception(NativeMethods.RtlNtStatusToDosError(status));
-                restart = false;
             }
 
             entries.Sort(new ObjectNameTypePairComparer());
