@@ -79,6 +79,29 @@ public class WarehouseTests
     }
 
     [Fact]
+    public void StackerCraneSEWPLC_SendsAnOrderTheCranePLCRunsAndNoneWhenDisabled()
+    {
+        StackerCraneSEWPLC sew = null;
+        var scene = WarehouseScene.Build(s =>
+        {
+            s.Manager.Cranes.Clear();
+            sew = s.Crane.gameObject.AddComponent<StackerCraneSEWPLC>();
+            sew.SignalOrder = s.Crane.SignalOrder;
+        });
+        Host.Step();
+        sew.DriveTo(600f, 400f, 0, -1000f, 200f, 0);
+        var order = JObject.Parse(sew.SignalOrder.Value);
+        Assert.Equal(("HostOrder_1", "PICK600.400", "DROP-1000.200"), (order["orderId"].ToString(),
+            order["tasks"][0]["params"]["locationId"].ToString(), order["tasks"][1]["params"]["locationId"].ToString()));
+        Host.Step();
+        Assert.Equal(("drivetoPickUp", 600f, 400f), (scene.Crane.Status, scene.Crane.DestinationX.Value, scene.Crane.DestinationY.Value));
+
+        sew.enabled = false;
+        sew.DriveTo(0, 0, 0, 0, 0, 0);
+        Assert.Equal(1, sew.CurrentOrderID);
+    }
+
+    [Fact]
     public void Manager_DispatchesNothingWithoutAFreeCraneOrAFreeCompartment()
     {
         var noCrane = WarehouseScene.Build(s => s.Manager.Cranes.Clear());
