@@ -142,8 +142,9 @@ namespace Scene
                 if (scene.Order.SignalOrder.Value != order)
                 {
                     order = scene.Order.SignalOrder.Value;
-                    var tasks = JObject.Parse(order)["tasks"];
-                    Console.WriteLine($"{t}s order {JObject.Parse(order)["orderId"]}: {tasks[0]["params"]["locationId"]} -> {tasks[1]["params"]["locationId"]}");
+                    var json = JObject.Parse(order);
+                    var tasks = json["tasks"];
+                    Console.WriteLine($"{t}s order {json["orderId"]}: {tasks[0]["params"]["locationId"]} -> {tasks[1]["params"]["locationId"]}");
                 }
                 if (scene.Crane.Status != status)
                 {
