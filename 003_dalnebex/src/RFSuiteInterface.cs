@@ -82,11 +82,10 @@ namespace dalnebex
                                         // Only the low byte is kept, so values outside 0..255
                                         // wrap, e.g. 300 becomes 44.
                                         byte value = (byte)plcsignal.Value;
-                                        // The whole four byte buffer is written, not just the one
-                                        // byte, so the three bytes after Mempos receive leftovers
-                                        // from earlier signals in this pass.
+                                        // Only the one byte is written, so the bytes after Mempos
+                                        // keep what other signals or RF Suite put there.
                                         MemoryMarshal.Write(bytes, ref value);
-                                        sharedmemory.Write(bytes, signal.Mempos);
+                                        sharedmemory.Write(bytes.Slice(0, 1), signal.Mempos);
                                     }
                                     break;
 
@@ -96,10 +95,9 @@ namespace dalnebex
                                         // Narrowing cast: values outside the short range wrap
                                         // rather than clamp.
                                         short value = (short)plcsignal.Value;
-                                        // As with int8, four bytes are written, so the two bytes
-                                        // after the value are overwritten as well.
+                                        // As with int8, only the value's own two bytes are written.
                                         MemoryMarshal.Write(bytes, ref value);
-                                        sharedmemory.Write(bytes, signal.Mempos);
+                                        sharedmemory.Write(bytes.Slice(0, 2), signal.Mempos);
                                     }
                                     break;
 
@@ -204,8 +202,8 @@ namespace dalnebex
             foreach (var signal in InterfaceSignals)
             {
                 signal.Mempos = GetByteOffset(signal.SymbolName);
-                // Every signal reserves four bytes whatever its type, because UpdateSignals always
-                // moves the full four byte buffer. A bool at byte 10 therefore makes SHMSize at
+                // Every signal reserves four bytes whatever its type, because UpdateSignals reads
+                // the full four byte buffer for int and float outputs. A bool at byte 10 therefore makes SHMSize at
                 // least 14.
                 if (signal.Mempos + 4 > SHMSize)  //Size in Byte 4 for int and floats
                     SHMSize = signal.Mempos + 4;
@@ -484,7 +482,7 @@ namespace dalnebex
             OpenInterface();
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             CloseInterface();
         }

@@ -111,11 +111,6 @@ namespace dalnebex
             OpenInterface();
         }
 
-        void OnDisable()
-        {
-            CloseInterface();
-        }
-
         void OnValidate()
         {
             // Runs on inspector edits too, so toggling isServer rebuilds the instance for the new

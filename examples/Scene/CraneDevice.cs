@@ -114,6 +114,7 @@ namespace Scene
             {
                 Host.Trigger(Carriage.gameObject, Body(carried), false);
                 carried = null;
+                Crane.MuLoaded.Value = false;
                 Stored++;
             }
         }

@@ -60,7 +60,8 @@ namespace Scene
             Host.Step();
             foreach (var signal in rf.GetComponentsInChildren<Signal>(true).Where(s => !s.IsInput))
                 Console.WriteLine($"  {signal.name} = {signal.GetValue()} (connected {signal.Status.Connected})");
-            rf.enabled = false;
+            UnityEngine.Object.Destroy(rf);
+            Host.Step();
             Console.WriteLine($"closed: connected {rf.IsConnected}, instances now: {string.Join(", ", SharedMemory.EnumerateInstances())}");
         }
     }

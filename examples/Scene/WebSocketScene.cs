@@ -68,8 +68,9 @@ namespace Scene
             clientSpeed.Value = 12.5f;
             Console.WriteLine("client sets Speed = 12.5");
             Console.WriteLine(StepUntil(() => serverSpeed.Value == 12.5f) ? $"server has Speed = {serverSpeed.Value}" : "server did not receive Speed");
-            client.CloseInterface();
-            server.CloseInterface();
+            UnityEngine.Object.Destroy(client);
+            UnityEngine.Object.Destroy(server);
+            Host.Step();
             Console.WriteLine($"closed: server running {server.serverInstance.IsServerRunning()}, client connected {client.clientInstance.IsConnected()}");
         }
     }

@@ -56,23 +56,31 @@ public class RFSuiteTests
         Assert.True(RFSuiteScene.Signal<PLCOutputFloat>(rf, "XA24").Status.Connected);
 
         rf.enabled = false;
+        rf.enabled = true;
+        Assert.True(rf.IsConnected);
+        UnityEngine.Object.Destroy(rf);
+        Host.Step();
         Assert.False(rf.IsConnected);
         Assert.DoesNotContain(name, SharedMemory.EnumerateInstances());
     }
 
     [Fact]
-    public void RFSuite_BitInputsLeaveTheOtherBitsOfTheirByte()
+    public void RFSuite_InputsLeaveTheOtherBitsOfTheirByteAndTheBytesBesideThem()
     {
         var name = NewName();
-        var rf = RFSuiteScene.Build(Example, name);
+        var rf = RFSuiteScene.Build(Table(
+            "Symbol\tDriver Signal\tDatatype\tAddress\tComment",
+            "S0.0\tXE0.0\tbool\tXE0.0\t", "S0.1\tXE0.1\tbool\tXE0.1\t",
+            "S1\tXE1\tint8\tXE1\t", "S2\tXA2\tint8\tXA2\t"), name);
         Host.Step();
         using var image = SharedMemory.OpenExisting(name);
-        image.Write(new byte[] { 0xF0 }, 0);
+        image.Write(new byte[] { 0xF0, 0, 7 }, 0);
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.0").Value = true;
         Host.Step();
         var one = new byte[1];
         image.Read(one, 0);
         Assert.Equal(0xF1, one[0]);
+        Assert.Equal(7, RFSuiteScene.Signal<PLCOutputInt>(rf, "XA2").Value);
 
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.0").Value = false;
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.1").Value = true;

@@ -56,6 +56,9 @@ public class SharedMemoryTests
         Assert.Equal(7, raw[64]);
         Assert.Equal(0, raw[64 + 16]);
         Assert.Equal(0xFF, raw[64 + 32]);
+        // Growing by less than double: the new log overlaps the old one and keeps its marks.
+        using var again = SharedMemory.OpenExisting(name, 48);
+        Assert.Equal(0xFF, RawRFShM(name, 64 + 96)[64 + 48]);
 
         // The creator still reads through its smaller bound, now remapped to the grown image.
         var one = new byte[1];
@@ -65,20 +68,23 @@ public class SharedMemoryTests
     }
 
     [Fact]
-    public void Y200_AttachesWithTheExistingSizeAndRejectsOthers()
+    public async Task Y200_AttachesWithTheExistingSizeAndRejectsOthers()
     {
         var name = NewName("Y");
         using var creator = SharedMemory.Create(name, 1024, ShMType.Y200);
         creator.Write(new byte[] { 9, 8 }, 1022);
+        creator.Write(0xFF, 0x06, 1023);
 
         using var attached = SharedMemory.OpenExisting(name, ShMType.Y200);
         Assert.Equal(1024, attached.Size);
         var two = new byte[2];
         attached.Read(two, 1022);
-        Assert.Equal(new byte[] { 9, 8 }, two);
+        Assert.Equal(new byte[] { 9, 14 }, two);
 
         var mismatch = Assert.Throws<ShMException>(() => SharedMemory.OpenExisting(name, 2048, ShMType.Y200));
         Assert.Contains("1108", mismatch.Message);
+        // The refused attach released the image's mutex: another thread takes it.
+        Assert.True(await Task.Run(() => { using (attached.Lock(new CancellationTokenSource(2000).Token)) return true; }));
         Assert.Throws<ArgumentOutOfRangeException>(() => SharedMemory.Create(NewName("Y"), 1023, ShMType.Y200));
         Assert.Throws<ArgumentOutOfRangeException>(() => SharedMemory.Create(NewName("Y"), 1048577, ShMType.Y200));
     }
@@ -156,6 +162,8 @@ public class SharedMemoryTests
         {
             owner.Write(new byte[] { 1 }, 0);
         }
+        Assert.False(TryLockElsewhere());
+        // A cancelled Lock leaves no count behind: the other instance still waits.
         Assert.False(TryLockElsewhere());
         outer.Dispose();
         Assert.True(TryLockElsewhere());

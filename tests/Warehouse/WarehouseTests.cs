@@ -122,7 +122,7 @@ public class WarehouseTests
     }
 
     [Fact]
-    public void ClickedCompartment_FullQueuedOnceForRemovalEmptyForInbound()
+    public void ClickedCompartment_FullQueuedOnceForRemovalEmptyOnceForInbound()
     {
         var scene = WarehouseScene.Build(s => s.Manager.Cranes.Clear());
         Host.Step();
@@ -132,6 +132,7 @@ public class WarehouseTests
 
         Host.ClickObject(full.gameObject);
         Host.ClickObject(full.gameObject);
+        Host.ClickObject(empty.gameObject);
         Host.ClickObject(empty.gameObject);
 
         Assert.Single(scene.Manager.UserDefinedPartsToRemove);

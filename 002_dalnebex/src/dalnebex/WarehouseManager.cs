@@ -193,7 +193,7 @@ namespace dalnebex
         public void OnComparmentClicked(Fixer comp)
         {
             // Clicking a full compartment queues it for removal once. Clicking an empty one queues
-            // it for inbound, with no duplicate check.
+            // it for inbound once.
             string index = compartmentGO_index[comp] as string;
             if (comp.MUSFixed.Count > 0)
             {
@@ -203,7 +203,7 @@ namespace dalnebex
             else
             {
 
-                UserDefinedCompartmentsForInbound.Add(index);
+                if (!UserDefinedCompartmentsForInbound.Contains(index)) UserDefinedCompartmentsForInbound.Add(index);
             }
             if (!AutomaticMode) this.EventCtrl();
         }

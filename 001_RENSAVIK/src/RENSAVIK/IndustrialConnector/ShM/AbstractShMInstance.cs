@@ -129,6 +129,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
             }
             catch
             {
+                m_mutex.ReleaseMutex();
                 Dispose(true);
                 throw;
             }
@@ -214,8 +215,9 @@ namespace RENSAVIK.IndustrialConnector.ShM
                     throw new ObjectDisposedException(instance.GetType().Name);
 
                 m_instance = instance;
-                if (instance.m_lockCount++ == 0)
+                if (instance.m_lockCount == 0)
                     instance.m_mutex.WaitOne(ct);
+                instance.m_lockCount++;
             }
 
             public void Dispose()

@@ -55,7 +55,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
             using(Lock(ct))
             {
                 var mem = mapCompleteImage();
-                mem[offset + HEADER_SIZE] = (byte) ((mem[offset + HEADER_SIZE] & ~mask) | value);
+                mem[offset + HEADER_SIZE] = (byte) ((mem[offset + HEADER_SIZE] & ~mask) | (value & mask));
                 var changeLog = getMaskAndSetModified(in mem, offset, 1);
                 // Only the bits named by mask are marked as changed, added to any earlier marks.
                 changeLog[0] |= mask;
@@ -112,12 +112,12 @@ namespace RENSAVIK.IndustrialConnector.ShM
                     if(readOnly){
                         throw new ShMCorruptedException(Name, "Existing image is smaller then requested size");
                     }
-                    // Growing moves the change log to follow the larger image and zeroes the old
-                    // log area, which now belongs to the image. Example: growing from 100 to 200
-                    // copies 164..263 to 264..363.
+                    // Growing moves the change log to follow the larger image and zeroes the part
+                    // of the old log area that now belongs to the image. Example: growing from
+                    // 100 to 200 copies 164..263 to 264..363.
                     var changeLog = mem.Slice(HEADER_SIZE + header.Size, header.Size);
                     changeLog.CopyTo(mem.Slice(HEADER_SIZE + size, header.Size));
-                    changeLog.Fill(0);
+                    changeLog.Slice(0, Math.Min(header.Size, size - header.Size)).Fill(0);
                     header.Size = size;
                 }
             }

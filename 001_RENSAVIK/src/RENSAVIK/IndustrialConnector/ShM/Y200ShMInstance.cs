@@ -47,7 +47,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
             using(Lock(ct))
             {
                 var mem = MappedImage;
-                mem[offset + HEADER_SIZE] = (byte) ((mem[offset + HEADER_SIZE] & ~mask) | value);
+                mem[offset + HEADER_SIZE] = (byte) ((mem[offset + HEADER_SIZE] & ~mask) | (value & mask));
             }
         }
 
