@@ -26,7 +26,7 @@ public class SharedMemoryTests
         writer.Write(new byte[] { 1, 2 }, 3);
         writer.Fill(8, 2, 0xF0);
         writer.Write(0xF0, 0xFF, 12);
-        writer.Write(0x05, 0x0F, 12);
+        writer.Write(0xFF, 0x05, 12);
 
         using var reader = SharedMemory.OpenExisting(name);
         Assert.Equal(16, reader.Size);
