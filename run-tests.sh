@@ -5,6 +5,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export WINEDEBUG=-all WINEPREFIX="${WINEPREFIX:-$HOME/.wine-dalnebex}"
+# Under wine the runtime's write-xor-execute mapping of emitted code ends a test process with
+# "Internal CLR error 0x80131506" when a garbage collection finalizes it; without it, none.
+export DOTNET_EnableWriteXorExecute=0
 rid=win-$(case "$(uname -m)" in aarch64|arm64) echo arm64;; *) echo x64;; esac)
 dotnet build dalnebex.slnx -c Release -v quiet -nologo
 dotnet publish tests/Tests.csproj -c Release -r "$rid" --self-contained -o out/tests -v quiet -nologo

@@ -47,6 +47,9 @@ public class FixNegativeScale : MonoBehaviour
         // obj's CHILDREN ...
         foreach (Transform child in children)
         {
+            // Each child is fixed while it is detached, so its own scale is positive before it
+            // goes back under the now positive parent.
+            FixNegativeScaleObj(child);
             // Reparenting without worldPositionStays defaults to keeping world position, so
             // children end where they were.
             child.SetParent(obj);

@@ -112,8 +112,7 @@ namespace dalnebex
 
 
                                 default:
-                                    // Any datatype text other than these five exact strings stops
-                                    // the whole update pass, including signals later in the list.
+                                    // The import accepts only these five datatype texts.
                                     throw new NotImplementedException();
 
                             }
@@ -392,20 +391,19 @@ namespace dalnebex
         }
 
         /// <summary>
-        /// Matching uses Contains, so any datatype text containing these words is accepted here
-        /// even if UpdateSignals later rejects the exact string.
+        /// Only the exact datatype texts that UpdateSignals exchanges are accepted.
         /// </summary>
         private InterfaceSignal.TYPE GetDataType(string datatype)
         {
-            if (datatype.Contains("bool"))
+            if (datatype == "bool")
                 return InterfaceSignal.TYPE.BOOLEAN;
-            if (datatype.Contains("int8"))
+            if (datatype == "int8")
                 return InterfaceSignal.TYPE.DOUBLE;
-            if (datatype.Contains("int16"))
+            if (datatype == "int16")
                 return InterfaceSignal.TYPE.DOUBLE;
-            if (datatype.Contains("int32"))
+            if (datatype == "int32")
                 return InterfaceSignal.TYPE.DOUBLE;
-            if (datatype.Contains("float"))
+            if (datatype == "float")
                 return InterfaceSignal.TYPE.FLOAT;
             return InterfaceSignal.TYPE.UNKNOWN;
         }

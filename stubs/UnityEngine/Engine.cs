@@ -61,8 +61,22 @@ namespace UnityEngine
             }
         }
 
+        public Rendering.IndexFormat indexFormat { get; set; }
+
         public int[] GetTriangles(int submesh) => (int[])m_subMeshes[submesh].Clone();
-        public void SetTriangles(List<int> triangles, int submesh) => m_subMeshes[submesh] = triangles.ToArray();
+
+        public void SetTriangles(List<int> triangles, int submesh)
+        {
+            // A 16-bit index buffer supports up to 65535 vertices: triangles that need more are
+            // refused.
+            if (indexFormat == Rendering.IndexFormat.UInt16 && triangles.Any(i => i > 65535))
+            {
+                Debug.LogError("Mesh.SetTriangles: indices above 65535 need IndexFormat.UInt32");
+                return;
+            }
+            m_subMeshes[submesh] = triangles.ToArray();
+        }
+
         public void SetVertices(List<Vector3> inVertices) => m_vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => m_normals = inNormals.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => m_uv = uvs.ToArray();
@@ -367,5 +381,14 @@ namespace UnityEngine
 {
     public sealed class LineRenderer : Renderer
     {
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat
+    {
+        UInt16,
+        UInt32
     }
 }

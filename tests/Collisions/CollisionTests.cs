@@ -52,5 +52,10 @@ public class CollisionTests
         Host.PressButton(checker, "ResetCollission");
         Assert.False(checker.DetectedCollissions.Value);
         Assert.Empty(checker.Collided);
+
+        // Its PLC signals, by the field that holds each.
+        Assert.Equal(new[] { ("ResetCollissions", (Signal)checker.ResetCollissions), ("DetectedCollissions", checker.DetectedCollissions) },
+            checker.GetConnections().Select(c => (c.Name, c.Signal)));
+        Assert.Equal(new Signal[] { checker.ResetCollissions, checker.DetectedCollissions }, checker.GetSignals());
     }
 }

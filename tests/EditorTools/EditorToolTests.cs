@@ -39,6 +39,7 @@ public class EditorToolTests
         Assert.Equal(new[] { -Vector3.up, -Vector3.up, -Vector3.right }, mesh.normals);
         Assert.Equal(new[] { 1, 0, 2 }, mesh.triangles);
         Assert.Same(fix.transform, child.parent);
+        Assert.Equal(Vector3.one, child.localScale);
         Assert.True(Vector3.Distance(childPosition, child.position) < 1e-5f);
     }
 
@@ -82,6 +83,16 @@ public class EditorToolTests
             Assert.True(p.mesh.vertices.Aggregate(Vector3.zero, (s, v) => s + v).magnitude < 1e-4f);
             Assert.Equal(new[] { material }, p.materials);
         });
+
+        // One piece of more than 65535 vertices keeps all its triangles.
+        var strip = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
+        var points = Enumerable.Range(0, 65538).Select(i => new Vector3(i * 0.01f, i % 2 * 0.01f, 0)).ToList();
+        strip.SetVertices(points);
+        strip.SetNormals(points);
+        strip.SetUVs(0, points.Select(p => new Vector2(0, 0)).ToList());
+        strip.SetTriangles(Enumerable.Range(0, 65536).SelectMany(i => new[] { i, i + 1, i + 2 }).ToList(), 0);
+        var piece = Assert.Single(MeshSeparatorEditor.SeparateMeshIntoComponents(strip, new[] { material }, 0.001f));
+        Assert.Equal(65536 * 3, piece.mesh.triangles.Length);
 
         MeshHider hider = null;
         Host.LoadScene(() =>

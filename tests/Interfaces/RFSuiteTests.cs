@@ -70,17 +70,18 @@ public class RFSuiteTests
         var name = NewName();
         var rf = RFSuiteScene.Build(Table(
             "Symbol\tDriver Signal\tDatatype\tAddress\tComment",
+            "S3\tXE3\tint16\tXE3\t", "S5\tXA5\tint8\tXA5\t",
             "S0.0\tXE0.0\tbool\tXE0.0\t", "S0.1\tXE0.1\tbool\tXE0.1\t",
             "S1\tXE1\tint8\tXE1\t", "S2\tXA2\tint8\tXA2\t"), name);
         Host.Step();
         using var image = SharedMemory.OpenExisting(name);
-        image.Write(new byte[] { 0xF0, 0, 7 }, 0);
+        image.Write(new byte[] { 0xF0, 0, 7, 0, 0, 9 }, 0);
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.0").Value = true;
         Host.Step();
         var one = new byte[1];
         image.Read(one, 0);
         Assert.Equal(0xF1, one[0]);
-        Assert.Equal(7, RFSuiteScene.Signal<PLCOutputInt>(rf, "XA2").Value);
+        Assert.Equal((7, 9), (RFSuiteScene.Signal<PLCOutputInt>(rf, "XA2").Value, RFSuiteScene.Signal<PLCOutputInt>(rf, "XA5").Value));
 
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.0").Value = false;
         RFSuiteScene.Signal<PLCInputBool>(rf, "XE0.1").Value = true;
@@ -96,6 +97,7 @@ public class RFSuiteTests
             "Address\tDatatype\tComment\tSymbol\tDriver Signal",
             "XY3\tbool\tno direction\tS3.0\tX3.0",
             "XE4\tstring\tno type\tS4\tX4",
+            "XE7\tuint8\tnot exchanged\tS7\tX7",
             "XA5.2\tbool\tvalid\tS5.2\tX5.2",
             "XE6\tint16\texcluded\tSKIP6\tX6"), "", "^SKIP");
         var signal = Assert.Single(rf.GetComponentsInChildren<Signal>(true));

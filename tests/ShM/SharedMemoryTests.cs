@@ -167,5 +167,13 @@ public class SharedMemoryTests
         Assert.False(TryLockElsewhere());
         outer.Dispose();
         Assert.True(TryLockElsewhere());
+
+        // A thread that ends holding the lock abandons the mutex: the next Lock takes it over.
+        using var third = SharedMemory.OpenExisting(name);
+        var dead = new Thread(() => third.Lock());
+        dead.Start();
+        dead.Join();
+        using (other.Lock()) other.Write(new byte[] { 2 }, 0);
+        Assert.True(TryLockElsewhere());
     }
 }

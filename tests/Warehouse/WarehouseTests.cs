@@ -23,6 +23,14 @@ public class WarehouseTests
         return statuses;
     }
 
+    /// <summary>What the scripts log from here on, their exceptions included.</summary>
+    static StringWriter Log()
+    {
+        var log = new StringWriter();
+        Console.SetOut(log);
+        return log;
+    }
+
     static string Kind(string order) =>
         JObject.Parse(order)["tasks"][0]["params"]["locationId"].ToString().StartsWith("PICK-") ? "in" : "out";
 
@@ -53,6 +61,7 @@ public class WarehouseTests
     public void CranePLC_ParsesTheOrderAndRunsTheConveyorAndCompartmentPaths()
     {
         var scene = WarehouseScene.Build(s => s.Manager.Cranes.Clear());
+        var log = Log();
         scene.Order.DriveTo(-1000f, 200f, 0, 600.5f, 420.25f, 0);
 
         var order = JObject.Parse(scene.Order.SignalOrder.Value);
@@ -76,6 +85,8 @@ public class WarehouseTests
         var outbound = RunCrane(scene, 20, () => scene.Crane.Status == "waiting" && scene.Crane.StackerCraneReady.Value);
         Assert.Equal(new[] { "waiting", "drivetoPickUp", "MoveInCompartment", "MUlifted", "removeFromCompartment", "drivetoDrop", "arrivedAtDrop", "dropOutbound", "waiting" }, outbound);
         Assert.Equal(1, scene.Crane.statCounterOutbound.Count);
+        // The manager did not send this crane: its ready edges free none.
+        Assert.DoesNotContain("Error", log.ToString());
     }
 
     [Fact]
@@ -89,12 +100,14 @@ public class WarehouseTests
             sew.SignalOrder = s.Crane.SignalOrder;
         });
         Host.Step();
-        sew.DriveTo(600f, 400f, 0, -1000f, 200f, 0);
+        // With a '.' decimal separator a fractional X must still reach the PLC whole.
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        sew.DriveTo(600.5f, 400f, 0, -1000f, 200f, 0);
         var order = JObject.Parse(sew.SignalOrder.Value);
-        Assert.Equal(("HostOrder_1", "PICK600.400", "DROP-1000.200"), (order["orderId"].ToString(),
+        Assert.Equal(("HostOrder_1", "PICK600,5.400", "DROP-1000.200"), (order["orderId"].ToString(),
             order["tasks"][0]["params"]["locationId"].ToString(), order["tasks"][1]["params"]["locationId"].ToString()));
         Host.Step();
-        Assert.Equal(("drivetoPickUp", 600f, 400f), (scene.Crane.Status, scene.Crane.DestinationX.Value, scene.Crane.DestinationY.Value));
+        Assert.Equal(("drivetoPickUp", 600.5f, 400f), (scene.Crane.Status, scene.Crane.DestinationX.Value, scene.Crane.DestinationY.Value));
 
         sew.enabled = false;
         sew.DriveTo(0, 0, 0, 0, 0, 0);
@@ -139,5 +152,25 @@ public class WarehouseTests
         Assert.Single(scene.Manager.UserDefinedCompartmentsForInbound);
         Assert.NotEqual(scene.Manager.UserDefinedPartsToRemove[0], scene.Manager.UserDefinedCompartmentsForInbound[0]);
         Assert.Contains(scene.Manager.UserDefinedPartsToRemove[0], scene.Manager.occupiedCompartments);
+
+        // Clicked while a transport changes them: the compartment being emptied still shows its
+        // part, the one being filled is still empty. Neither click may send the crane there again.
+        var busy = WarehouseScene.Build();
+        var log = Log();
+        var compartments = UnityEngine.Object.FindObjectsByType<Fixer>(FindObjectsSortMode.None);
+        Fixer Target() => compartments.OrderBy(f => Mathf.Abs(f.transform.localPosition.x * 1000 - busy.Crane.DestinationX.Value)
+            + Mathf.Abs(f.transform.localPosition.y * 1000 - busy.Crane.DestinationY.Value)).First();
+        Host.Step();
+        var emptied = Target();
+        Host.ClickObject(emptied.gameObject);
+        RunCrane(busy, 10, () => Kind(busy.Order.SignalOrder.Value) == "in" && busy.Crane.Status == "arrivedAtDrop");
+        var filled = Target();
+        Host.ClickObject(filled.gameObject);
+        Assert.Equal((1, 1), (busy.Manager.UserDefinedPartsToRemove.Count, busy.Manager.UserDefinedCompartmentsForInbound.Count));
+        RunCrane(busy, 20, () => busy.Order.CurrentOrderID == 5);
+
+        Assert.DoesNotContain("Error", log.ToString());
+        Assert.All(compartments, f => Assert.InRange(f.MUSFixed.Count, 0, 1));
+        Assert.Equal(busy.Manager.occupiedCompartments.Distinct(), busy.Manager.occupiedCompartments);
     }
 }

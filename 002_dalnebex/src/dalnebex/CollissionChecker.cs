@@ -100,12 +100,16 @@ namespace dalnebex
 
         public List<BehaviorInterfaceConnection> GetConnections()
         {
-            return GetConnections();
+            return new List<BehaviorInterfaceConnection>
+            {
+                new BehaviorInterfaceConnection { Name = nameof(ResetCollissions), Signal = ResetCollissions },
+                new BehaviorInterfaceConnection { Name = nameof(DetectedCollissions), Signal = DetectedCollissions }
+            };
         }
 
         public List<Signal> GetSignals()
         {
-            return GetSignals();
+            return GetConnections().FindAll(c => c.Signal != null).ConvertAll(c => c.Signal);
         }
 
         private void FixedUpdate()

@@ -99,8 +99,10 @@ namespace dalnebex
 
         public void Trigger(HMIError error)
         {
-            // Replaces any earlier error without clearing it; its highlights are only removed by
-            // CheckHighlighting while it is still current.
+            // Replaces any earlier error without resolving it; its highlights are removed here,
+            // as CheckHighlighting only handles the current error.
+            if (currentError != null && currentError != error)
+                RemoveHighlighting(currentError);
             currentError = error;
             currentError.resolved = false;
             SetErrorType(error.errorType);
@@ -276,6 +278,7 @@ namespace dalnebex
         /// </summary>
         public IEnumerator RestoreRoutine()
         {
+            HMIError restored = currentError;
             // if we are in inspection mode, reset back to watching in perspective
             if (isFollowingTarget == true)
             {
@@ -299,11 +302,14 @@ namespace dalnebex
             // Requires a RectTransformLerp on the AI reader.
             yield return aiReader.transform.GetComponent<RectTransformLerp>().LerpOutRoutine();
             aiReader.gameObject.SetActive(false);
-            uiRoot.SetActive(false);
             // Cleared last, after the wait, so IsReadyForNext keeps returning false until the UI
-            // is gone.
-            currentError = null;
-            IsErrorActive = false;
+            // is gone. An error triggered during the wait stays.
+            if (currentError == restored)
+            {
+                uiRoot.SetActive(false);
+                currentError = null;
+                IsErrorActive = false;
+            }
         }
 
         IEnumerator InspectRoutine(HMIError error)

@@ -188,6 +188,8 @@ namespace dalnebex
 
                 // Build final Mesh
                 var subMesh = new Mesh { name = $"ComponentMesh" };
+                // A 16-bit index buffer addresses at most 65535 vertices.
+                subMesh.indexFormat = newVerts.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
                 subMesh.SetVertices(newVerts);
                 subMesh.SetNormals(newNorms);
                 subMesh.SetUVs(0, newUVs);

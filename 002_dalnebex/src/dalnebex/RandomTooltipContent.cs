@@ -28,7 +28,8 @@ namespace dalnebex
                 return;
             }
             current = GetRandomTooltipContent();
-            // If tooltipContents is empty, current is null and this line throws.
+            if (current == null)
+                return;
             runtimeTooltip.SetContent(current.lines); 
             runtimeTooltip.AddLine(GetDateTimeString()); 
         }

@@ -186,6 +186,7 @@ namespace dalnebex
                 case "placedInCompartment":
                     if (ZAxisPickedUpFromCompartment.Value)
                     {
+                        statCycleTime.StopCycle();
                         StartMoveOutCompartment.Value = false;
                         Status = "waiting";
                         StackerCraneReady.Value = true;
@@ -203,9 +204,10 @@ namespace dalnebex
                     }
                     break;
                 case "drivetoDrop":
-                    // This counter is raised on every transport, including retrievals from
-                    // storage, because both paths pass through here.
-                    statCounterInbound.Output(1);
+                    // Both paths pass through here; only a transport into a compartment counts
+                    // as inbound.
+                    if (zDestPos != 0)
+                        statCounterInbound.Output(1);
 
                     statStates.State("Moving");
                     DestinationX.Value = xDestPos;

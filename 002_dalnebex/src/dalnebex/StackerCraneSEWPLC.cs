@@ -3,8 +3,7 @@ using UnityEngine;
 namespace dalnebex
 {
     /// <summary>
-    /// Builds the same order JSON as StackerCraneOrder, but the numbers keep the current culture's
-    /// decimal separator instead of being forced to commas.
+    /// Builds the same order JSON as StackerCraneOrder, with commas as decimal separators.
     /// </summary>
     public class StackerCraneSEWPLC : dalnebexBehavior, IStackerCraneInterface
     {
@@ -14,10 +13,10 @@ namespace dalnebex
         string orderjson;
         string ordertemplate;
 
-        void Start()
+        void Awake()
         {
-            // The template is built in Start, so DriveTo calls made before Start would see a null
-            // template.
+            // The template is built in Awake, so DriveTo calls from other components' Start find
+            // it.
             ordertemplate = @"
         {
             ""version"": ""1.1.0"",
@@ -42,12 +41,11 @@ namespace dalnebex
         string CreateOrder(float xPos, float yPos, float xPosDest, float yPosDest)
         {
             orderjson = ordertemplate;
-            // With a '.' decimal separator, a fractional X adds a second '.' and moves the point
-            // where the PLC splits X from Y.
-            string poshash_pick = "PICK" + xPos.ToString()
-            + "." + yPos.ToString();
-            string poshash_drop = "DROP" + xPosDest.ToString()
-            + "." + yPosDest.ToString();
+            // Decimal points become commas, as the PLC splits X from Y at the first '.'.
+            string poshash_pick = "PICK" + xPos.ToString().Replace(".", ",")
+            + "." + yPos.ToString().Replace(".", ",");
+            string poshash_drop = "DROP" + xPosDest.ToString().Replace(".", ",")
+            + "." + yPosDest.ToString().Replace(".", ",");
 
             orderjson = orderjson.Replace("STATION100.1000", poshash_pick);
             orderjson = orderjson.Replace("STORAGE600.2000", poshash_drop);

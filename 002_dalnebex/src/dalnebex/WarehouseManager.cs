@@ -78,10 +78,10 @@ namespace dalnebex
         void FixedUpdate()
         {
             // On the rising edge of crane-ready, the first occupied crane is freed; this assumes a
-            // single crane.
+            // single crane. A crane the manager did not send frees none.
             if (StackerCraneReady.Value != oldstackercraneready)
             {
-                if (StackerCraneReady.Value)
+                if (StackerCraneReady.Value && OccupiedCranes.Count > 0)
                 {
                     this.SignalTransportFinished(OccupiedCranes[0]);
                 }
@@ -235,7 +235,7 @@ namespace dalnebex
 
                 this.OccupiedCranes.Add(crane);
                 this.Cranes.Remove(crane);
-                crane.DriveTo(startPos.x, startPos.y, startPos.z, destPos.x, destPos.y + LiftingHightPickUpCompartment, destPos.z + CompartmentDepth / 2);
+                crane.DriveTo(startPos.x, startPos.y, startPos.z, destPos.x, destPos.y + LiftingHightPickUpCompartment, destPos.z + CompartmentDepth * 1000 / 2);
 
                 this.lastTransportInbound = true;
 
@@ -262,8 +262,8 @@ namespace dalnebex
 
 
                 Vector3 sourcePos = this.GetPositionByString(sourceindex) * 1000;
-                // The compartment is assumed to hold a fixed MU. A queued index that was emptied
-                // earlier would fail here.
+                // The compartment holds a fixed MU: GetNextPartForOutbound takes only occupied
+                // compartments.
                 MU part = (index_compartmentGOs[sourceindex] as Fixer).MUSFixed[0];
                 if (!this.partsInWarehouse.Contains(part))
                 { this.partsInWarehouse.Add(part); }
@@ -290,6 +290,8 @@ namespace dalnebex
         string GetNextCompartmentForInbound()
         {
             string index = "";
+            // A queued compartment that was filled meanwhile is no longer a destination.
+            UserDefinedCompartmentsForInbound.RemoveAll(i => !warehouseCompartments.Contains(i));
             if (UserDefinedCompartmentsForInbound.Count > 0)
             {
                 index = UserDefinedCompartmentsForInbound[0];
@@ -312,6 +314,8 @@ namespace dalnebex
         string GetNextPartForOutbound()
         {
             string index = "";
+            // A queued compartment that was emptied meanwhile has no part to take.
+            UserDefinedPartsToRemove.RemoveAll(i => !occupiedCompartments.Contains(i));
             if (UserDefinedPartsToRemove.Count > 0)
             {
                 index = UserDefinedPartsToRemove[0];

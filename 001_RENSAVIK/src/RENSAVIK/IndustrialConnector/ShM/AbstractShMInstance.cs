@@ -216,7 +216,16 @@ namespace RENSAVIK.IndustrialConnector.ShM
 
                 m_instance = instance;
                 if (instance.m_lockCount == 0)
-                    instance.m_mutex.WaitOne(ct);
+                {
+                    try
+                    {
+                        instance.m_mutex.WaitOne(ct);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        // Mutex is owned by terminated process. It's okay to proceed.
+                    }
+                }
                 instance.m_lockCount++;
             }
 
