@@ -70,7 +70,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
         public enum ACCESS_MASK : uint
         {
             None = 0,
-            STANDARD_RIGHTS_REQUIRED = 983040, // 0x000F0000
+            STANDARD_RIGHTS_REQUIRED = 0x000F0000,
             DIRECTORY_QUERY = 0x00000001,
             DIRECTORY_TRAVERSE = 0x00000002,
             DIRECTORY_CREATE_OBJECT = 0x00000004,
@@ -79,7 +79,8 @@ namespace RENSAVIK.IndustrialConnector.ShM
             /// Equals STANDARD_RIGHTS_REQUIRED combined with all four directory rights, i.e.
             /// 0x000F000F.
             /// </summary>
-            DIRECTORY_ALL_ACCESS = 0x000F0000 + 0x0000000F,     // STANDARD_RIGHTS_REQUIRED | 0xF
+            DIRECTORY_ALL_ACCESS = STANDARD_RIGHTS_REQUIRED | DIRECTORY_QUERY | DIRECTORY_TRAVERSE |
+                DIRECTORY_CREATE_OBJECT | DIRECTORY_CREATE_SUBDIRECTORY,
         }
 
         public struct OBJECT_ATTRIBUTES

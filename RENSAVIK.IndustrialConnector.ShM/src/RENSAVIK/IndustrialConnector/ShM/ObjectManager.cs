@@ -63,10 +63,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
         {
             m_nameMemoryHandle.Dispose();
         }
-    }
 
-    internal ref partial struct ObjectAttributes
-    {
         /// <summary>
         /// The native struct, its ObjectName pointing at the pinned name (null without a name).
         /// The pointers are taken where this value lies, so it must not move before the call ends.

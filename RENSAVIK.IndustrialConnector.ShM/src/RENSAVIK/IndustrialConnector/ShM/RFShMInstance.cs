@@ -75,7 +75,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
         }
 
         public static IReadOnlyCollection<string> EnumerateInstances() =>
-            s_directory.Enumerate("Section").Select(e => e.Item1).ToList();
+            s_directory.Enumerate("Section").Select(e => e.Name).ToList();
 
         protected override int MapImage(int size, bool createdNew)
         {

@@ -71,8 +71,8 @@ namespace RENSAVIK.IndustrialConnector.ShM
             var candidates = new Dictionary<string, int>();
             foreach(var e in ents)
             {
-                var name = e.Item1;
-                var type = e.Item2;
+                var name = e.Name;
+                var type = e.Type;
 
                 if(type == "Section")
                 {
@@ -87,8 +87,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
                 }
             }
 
-            var r = candidates.Where(e => (e.Value & 0x3) == 0x3).Select(e => e.Key).ToList();
-            return r;
+            return candidates.Where(e => (e.Value & 0x3) == 0x3).Select(e => e.Key).ToList();
         }
 
         protected override void ResolveParams(int size, out string mutexName, out string mappingName, out int mappingSize)
@@ -126,7 +125,7 @@ namespace RENSAVIK.IndustrialConnector.ShM
             {
                 // The accepted TotalSize range is 1108..1048660, the image limits plus the 84-byte
                 // header.
-                if(header.TotalSize > 1048576 + 84 || header.TotalSize < 1024 + 84)
+                if(header.TotalSize > MAX_SIZE + HEADER_SIZE || header.TotalSize < MIN_SIZE + HEADER_SIZE)
                 {
                     throw new ShMCorruptedException(Name);
                 }
