@@ -104,7 +104,7 @@ namespace dalnebex
                                 case "int32":
                                     {
                                         var plcsignal = (PLCInputInt)signal.Signal;
-                                        int value = (int)plcsignal.Value;
+                                        int value = plcsignal.Value;
                                         MemoryMarshal.Write(bytes, ref value);
                                         sharedmemory.Write(bytes, signal.Mempos);
                                     }
@@ -153,7 +153,7 @@ namespace dalnebex
                                         var plcsignal = (PLCOutputInt)signal.Signal;
                                         // int8 outputs are read as unsigned, 0..255, even though
                                         // inputs are also cast through byte.
-                                        plcsignal.Value = (int)MemoryMarshal.Read<byte>(bytes);
+                                        plcsignal.Value = MemoryMarshal.Read<byte>(bytes);
                                         plcsignal.Status.Connected = IsConnected;
                                     }
                                     break;
@@ -163,7 +163,7 @@ namespace dalnebex
                                         sharedmemory.Read(bytes, signal.Mempos);
                                         var plcsignal = (PLCOutputInt)signal.Signal;
                                         // int16 outputs are read signed, so 0xFFFF becomes -1.
-                                        plcsignal.Value = (int)MemoryMarshal.Read<short>(bytes);
+                                        plcsignal.Value = MemoryMarshal.Read<short>(bytes);
                                         plcsignal.Status.Connected = IsConnected;
                                     }
                                     break;
@@ -253,7 +253,7 @@ namespace dalnebex
         public void ReadSignalFile()
         {
             var drivenSignals = new List<string>();
-            int driveSignalSignalCounter = -1;
+            int driverSignalCounter = -1;
 
             var symbols = new List<string>();
             int symbolCounter = -1;
@@ -275,15 +275,14 @@ namespace dalnebex
                     bool firstline = true;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        string remove = "\"";
-                        string[] words = line.Replace(remove, string.Empty).Split("\t");
+                        string[] words = line.Replace("\"", string.Empty).Split("\t");
                         if (firstline)
                         {
                             // find the key words for the signals
                             for (int i = 0; i < words.Length; i++)
                             {
                                 if (words[i] == "Driver Signal")
-                                    driveSignalSignalCounter = i;
+                                    driverSignalCounter = i;
                                 
                                 if (words[i] == "Symbol")
                                     symbolCounter = i;
@@ -305,10 +304,10 @@ namespace dalnebex
                             // The format error is only logged; a missing column then leaves its
                             // index at -1 and the indexing below throws, ending the read through
                             // the catch.
-                            if (driveSignalSignalCounter == -1 || symbolCounter == -1 || addressCounter == -1 || datatypeCounter == -1 || commentCounter == -1)
+                            if (driverSignalCounter == -1 || symbolCounter == -1 || addressCounter == -1 || datatypeCounter == -1 || commentCounter == -1)
                                 Debug.LogError("RFSuite symbol table is not in the required format. Please check the documentation for the correct format");
                             // Read in all signals
-                            drivenSignals.Add(words[driveSignalSignalCounter]);
+                            drivenSignals.Add(words[driverSignalCounter]);
                             symbols.Add(words[symbolCounter]);
                             addresses.Add(words[addressCounter]);
                             datatypes.Add(words[datatypeCounter]);
@@ -381,11 +380,11 @@ namespace dalnebex
         /// Address containing XE is an input, XA an output; XE is tested first, so text containing
         /// both counts as input.
         /// </summary>
-        private InterfaceSignal.DIRECTION GetDirection(string adress)
+        private InterfaceSignal.DIRECTION GetDirection(string address)
         {
-            if (adress.Contains("XE"))
+            if (address.Contains("XE"))
                 return InterfaceSignal.DIRECTION.IN;
-            if (adress.Contains("XA"))
+            if (address.Contains("XA"))
                 return InterfaceSignal.DIRECTION.OUT;
             return InterfaceSignal.DIRECTION.NONE;
         }
