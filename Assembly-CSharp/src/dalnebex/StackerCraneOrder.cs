@@ -76,9 +76,8 @@ namespace dalnebex
                 return;
             }
 
-            string pl = "";
-            pl = CreateOrder(xPos, yPos, xPosDest, yPosDest);
-            if (SignalOrder != null) SignalOrder.Value = pl;
+            string order = CreateOrder(xPos, yPos, xPosDest, yPosDest);
+            if (SignalOrder != null) SignalOrder.Value = order;
         }
 
 

@@ -99,7 +99,7 @@ namespace dalnebex
                         // The start bits act as a 0.5 s pulse. The arrival checks also require
                         // them to be false, so a stale ArrivedAt from the last move cannot count
                         // as arrival before the reset.
-                        Invoke("ResetStartSignaAxisXY", 0.5f);
+                        Invoke("ResetStartSignalAxisXY", 0.5f);
                     }
                     break;
                 case "drivetoPickUp":
@@ -217,7 +217,7 @@ namespace dalnebex
                     Status = "arrivedAtDrop";
                     // This state runs for a single step: it sets the targets, pulses the start
                     // bits and moves on.
-                    Invoke("ResetStartSignaAxisXY", 0.5f);
+                    Invoke("ResetStartSignalAxisXY", 0.5f);
                     break;
                 case "arrivedAtDrop":
                     if (ArrivedAtX.Value && ArrivedAtY.Value && !XAxisIsDriving.Value && !YAxisIsDriving.Value &&
@@ -281,15 +281,15 @@ namespace dalnebex
             // only once.
             if (SignalOrder.Value != "")
             {
-                JObject ji = JObject.Parse(SignalOrder.Value);
+                JObject order = JObject.Parse(SignalOrder.Value);
 
 
-                string orderId = ji["orderId"].ToString();
+                string orderId = order["orderId"].ToString();
                 if (lastorderid != orderId)
                 {
                     lastorderid = orderId;
-                    string startstr = ji["tasks"][0]["params"]["locationId"].ToString();
-                    string deststr = ji["tasks"][1]["params"]["locationId"].ToString();
+                    string startstr = order["tasks"][0]["params"]["locationId"].ToString();
+                    string deststr = order["tasks"][1]["params"]["locationId"].ToString();
                     // The locationId format is a 4-character prefix ("PICK"/"DROP"), then X, a
                     // '.', then Y, with commas as decimals. "PICK1500,5.300" gives X 1500.5 and Y
                     // 300.
@@ -318,7 +318,7 @@ namespace dalnebex
             }
         }
 
-        void ResetStartSignaAxisXY()
+        void ResetStartSignalAxisXY()
         {
             StartxAxis.Value = false;
             StartYAxis.Value = false;

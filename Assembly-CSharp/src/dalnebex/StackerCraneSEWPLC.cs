@@ -71,9 +71,8 @@ namespace dalnebex
                 return;
             }
 
-            string j = "";
-            j = CreateOrder(xPos, yPos, xPosDest, yPosDest);
-            if (SignalOrder != null) SignalOrder.Value = j;
+            string order = CreateOrder(xPos, yPos, xPosDest, yPosDest);
+            if (SignalOrder != null) SignalOrder.Value = order;
         }
 
 
