@@ -22,7 +22,6 @@ namespace dalnebex
         /// Unused by the method, which takes its own threshold parameter.
         /// </summary>
         private const float weldThreshold = 0.0001f;
-        // --- Core method: split a mesh into components based on shared vertices ---
         public static List<ComponentData> SeparateMeshIntoComponents(
             Mesh sourceMesh, Material[] sourceMaterials,  float weldThreshold)
         {
@@ -82,7 +81,7 @@ namespace dalnebex
                 lst.Add(i);
             }
 
-            // 3.2  Build triangle structs
+            // Build triangle structs
             var allTris = new List<Triangle>();
             for (int sub = 0, sc = sourceMesh.subMeshCount; sub < sc; sub++)
             {
@@ -102,7 +101,7 @@ namespace dalnebex
                 }
             }
 
-            // 3.3  Union-find triangles via shared rep-vertices
+            // Group triangles via shared rep-vertices
             var triangleByRep = new Dictionary<int, List<int>>();
             // Each representative maps to every triangle touching it, the edges for the flood fill
             // below.
@@ -143,7 +142,7 @@ namespace dalnebex
                 components.Add(comp);
             }
 
-            // 3.4  Build sub-meshes as Unity assets
+            // Build sub-meshes as Unity assets
             var output = new List<ComponentData>(components.Count);
 
             foreach (var comp in components)
@@ -187,7 +186,7 @@ namespace dalnebex
                     newVerts[i] = newVerts[i] - pivot;
 
                 // Build final Mesh
-                var subMesh = new Mesh { name = $"ComponentMesh" };
+                var subMesh = new Mesh { name = "ComponentMesh" };
                 // A 16-bit index buffer addresses at most 65535 vertices.
                 subMesh.indexFormat = newVerts.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
                 subMesh.SetVertices(newVerts);
