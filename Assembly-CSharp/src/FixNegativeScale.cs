@@ -100,7 +100,6 @@ public class FixNegativeScale : MonoBehaviour
         if (boxCollider != null)
         {
             Vector3 size = boxCollider.size;
-            Vector3 center = boxCollider.center;
 
             // ensure collider size is positive
             size = new Vector3(
@@ -110,8 +109,6 @@ public class FixNegativeScale : MonoBehaviour
             );
 
             boxCollider.size = size;
-            // Only size needs the absolute value; the center is written back unchanged.
-            boxCollider.center = center;
         }
     }
 }

@@ -339,7 +339,7 @@ namespace dalnebex
 
         void CreateCompartment(float distanceCranetoRack, GameObject storageCompartmentResource, int i, int j)
         {
-            GameObject comp = Instantiate(storageCompartmentResource) as GameObject;
+            GameObject comp = Instantiate(storageCompartmentResource);
             comp.GetComponent<ClickHandlerComparment>().warehouseManager = this;
             if (CompartmentParentFound)
             {
